@@ -1,0 +1,4 @@
+internal class LicensePublicKey
+{
+	internal static readonly byte[] PublicKeyBytes = new byte[] { };
+}

@@ -1,0 +1,10 @@
+namespace IisConfigurationTool.Models.Enums
+{
+    public enum ProductType
+    {
+        None,
+        SmarterMail,
+        SmarterTrack,
+        SmarterStats
+    }
+}
