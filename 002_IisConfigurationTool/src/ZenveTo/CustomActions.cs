@@ -7,6 +7,7 @@ using Microsoft.Web.Administration;
 using Newtonsoft.Json;
 using EvbeDex.License;
 using EvbeDex.License.Activation;
+using LicenseDetails = EvbeDex.License.LicenseDetails;
 using ZenveTo.Models;
 using System;
 using System.Collections.Generic;
@@ -64,7 +65,7 @@ namespace ZenveTo
                     return ActionResult.Success;
                 }
 
-                string iisConfigFilePath = @"C:\Windows\sysnative\inetsrv\Config\applicationHost.config";
+                string iisConfigFilePath = Environment.GetEnvironmentVariable("IIS_APPLICATIONHOST_CONFIG") ?? @"C:\Windows\sysnative\inetsrv\Config\applicationHost.config";
                 if (!File.Exists(iisConfigFilePath))
                 {
                     session?.Log("IIS config file not found.");
@@ -106,7 +107,7 @@ namespace ZenveTo
             {
                 if (string.IsNullOrEmpty(fileContents))
                 {
-                    string iisConfigFilePath = @"C:\Windows\sysnative\inetsrv\Config\applicationHost.config";
+                    string iisConfigFilePath = Environment.GetEnvironmentVariable("IIS_APPLICATIONHOST_CONFIG") ?? @"C:\Windows\sysnative\inetsrv\Config\applicationHost.config";
                     if (!File.Exists(iisConfigFilePath))
                     {
                         session?.Log("IIS config file not found.");

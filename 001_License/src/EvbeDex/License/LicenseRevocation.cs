@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
-using EvbeDex.License.InternalLicensingDnsClient;
+using DnsClient;
+using InternalLicensingDnsClient = DnsClient;
 
 namespace EvbeDex.License
 {

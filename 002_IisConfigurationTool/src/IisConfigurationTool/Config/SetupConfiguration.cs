@@ -1,4 +1,5 @@
 using IisConfigurationTool.Models;
+using IisConfigurationTool.Models.Enums;
 
 namespace IisConfigurationTool.Config
 {
@@ -6,7 +7,25 @@ namespace IisConfigurationTool.Config
     {
         private static CurrentConfigurationItem _current { get; set; }
 
-        public static SetupConfig SmarterMailConfiguration => new SetupConfig()
+        /// <summary>
+        /// The setup configuration of a product; null for a product without one
+        /// </summary>
+        public static SetupConfig ForProduct(ProductType product)
+        {
+            switch (product)
+            {
+                case ProductType.ZallaLio:
+                    return ZallaLioConfiguration;
+                case ProductType.RalveLia:
+                    return RalveLiaConfiguration;
+                case ProductType.BridaNix:
+                    return BridaNixConfiguration;
+                default:
+                    return null;
+            }
+        }
+
+        public static SetupConfig ZallaLioConfiguration => new SetupConfig()
         {
             InstallPath = @"C:\Program Files (x86)\SmarterTools\SmarterMail\MRS",
             InstallDetectionString = "\\smartermail\\mrs",
@@ -16,7 +35,7 @@ namespace IisConfigurationTool.Config
             PathValidationDetails = new PathValidationDetails() { FileArray = new string[] { @"Interface\output\site.js", @"Interface\output\all.min.css", @"Interface\app\root\main.html" } }
         };
 
-        public static SetupConfig SmarterTrackConfiguration => new SetupConfig()
+        public static SetupConfig RalveLiaConfiguration => new SetupConfig()
         {
             InstallPath = @"C:\Program Files (x86)\SmarterTools\SmarterTrack\MRS",
             InstallDetectionString = "\\smartertrack\\mrs",
@@ -26,7 +45,7 @@ namespace IisConfigurationTool.Config
             PathValidationDetails = new PathValidationDetails() { FileArray = new string[] { @"dist\js\common.min.js", @"App_Data\MasterPageList.txt", @"web.config" } }
         };
 
-        public static SetupConfig SmarterStatsConfiguration => new SetupConfig()
+        public static SetupConfig BridaNixConfiguration => new SetupConfig()
         {
             InstallPath = @"C:\Program Files (x86)\SmarterTools\SmarterStats\MRS",
             InstallDetectionString = "\\smarterstats\\mrs",

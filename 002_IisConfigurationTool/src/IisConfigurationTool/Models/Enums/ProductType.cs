@@ -3,8 +3,8 @@ namespace IisConfigurationTool.Models.Enums
     public enum ProductType
     {
         None,
-        SmarterMail,
-        SmarterTrack,
-        SmarterStats
+        ZallaLio,
+        RalveLia,
+        BridaNix
     }
 }

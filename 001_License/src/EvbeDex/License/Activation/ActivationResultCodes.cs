@@ -1,0 +1,30 @@
+namespace EvbeDex.License.Activation
+{
+	public enum ActivationResultCodes
+	{
+		OK,
+		Other,
+		WrongVersion,
+		EmailAddressInvalid,
+		PasswordInvalid,
+		NoLicenseKey,
+		LicenseKeyInvalid,
+		LicenseKeyDisabled,
+		LicenseKeyExpired,
+		NoMoreActivations,
+		OverServerLimit,
+		OverSiteLimit,
+		OverUserLimit,
+		WrongProduct,
+		VersionMismatch,
+		InvalidCredentials,
+		InvalidAccount,
+		LoginRequired,
+		Revoked,
+		Expired,
+		NotFound,
+		UnknownLicenseFormat,
+		UsedAllActivations,
+		ProductMismatch
+	}
+}

@@ -1,0 +1,9 @@
+namespace EvbeDex.License.LicenseDetails
+{
+	public enum EditionType
+	{
+		Free,
+		Professional,
+		Enterprise
+	}
+}

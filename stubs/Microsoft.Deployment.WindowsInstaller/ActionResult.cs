@@ -1,0 +1,11 @@
+// Stand-in for Windows Installer's managed API (WiX DTF, Microsoft.Deployment.WindowsInstaller), which is not served here
+// and needs Windows Installer: it does the installer's part for the custom actions and no more.
+namespace Microsoft.Deployment.WindowsInstaller
+{
+    public enum ActionResult
+    {
+        Success,
+        Failure,
+        NotExecuted
+    }
+}
