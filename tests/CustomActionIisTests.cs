@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Microsoft.Deployment.WindowsInstaller;
 using Xunit;
@@ -43,7 +44,7 @@ namespace Tests
         }
 
         [Fact]
-        public void StopAndStartAppPool_ActOnThePoolsServingTheSitesFolder()
+        public async Task StopAndStartAppPool_ActOnThePoolsServingTheSitesFolder()
         {
             InstallIis();
             Assert.Contains("Stopped app pool.", Run(CustomActions.StopAppPool, "SmarterMail").Log);
@@ -52,16 +53,16 @@ namespace Tests
             Assert.Contains("Exception starting app pool.", Run(CustomActions.StartAppPool, "SmarterMail/NoSuchApp").Log);
 
             Assert.Equal(new[] { "SmarterTrack" }, SiteActions.FindAllAppPoolsContainingInstallDir(@"\SmarterTrack\mrs"));
-            Assert.True(SiteActions.RecycleSelectedAppPoolsByName(new[] { "SmarterTrack", "NoSuchPool" }).Wait(TimeSpan.FromSeconds(10)));
-            Assert.True(SiteActions.RecycleApplicationPool("SmarterMail").Wait(TimeSpan.FromSeconds(10)));
+            await SiteActions.RecycleSelectedAppPoolsByName(new[] { "SmarterTrack", "NoSuchPool" });
+            await SiteActions.RecycleApplicationPool("SmarterMail");
         }
 
         [Fact]
-        public void RecycleApplicationPool_LogsWhereIisIsMissing()
+        public async Task RecycleApplicationPool_LogsWhereIisIsMissing()
         {
             string log = Path.Combine(Path.GetTempPath(), "IisConfigurationTool.log");
             long before = File.Exists(log) ? new FileInfo(log).Length : 0;
-            SiteActions.RecycleApplicationPool("SmarterMail").Wait();
+            await SiteActions.RecycleApplicationPool("SmarterMail");
             Assert.Contains("IIS is not installed", File.ReadAllText(log).Substring((int)before));
         }
 
@@ -129,6 +130,9 @@ namespace Tests
             Assert.Equal(ActionResult.Success, list.Result);
             Assert.Equal(("3", "SmarterMail"), (list.Properties["FOUND_SITES_COUNT"], list.Properties["LISTBOX_IISWEBSITES"]));
             Assert.Contains("LISTBOX_IISWEBSITES|SmarterMail|Default Web Site|Default Web Site/SmarterTrack", list.Log);
+            var application = Run(CustomActions.ListCurrentWebsites, "", "FOUND_SITE=Default Web Site/SmarterTrack");
+            Assert.Equal("3", application.Properties["FOUND_SITES_COUNT"]);
+            Assert.Contains("LISTBOX_IISWEBSITES|Default Web Site/SmarterTrack|Default Web Site|SmarterMail", application.Log);
         }
 
         [Fact]

@@ -697,7 +697,7 @@ namespace ZenveTo
 
                 if (!string.IsNullOrWhiteSpace(foundSite))
                 {
-                    var foundYet = result.FirstOrDefault(x => string.Equals(x.Name, foundSite));
+                    var foundYet = result.FirstOrDefault(x => string.Equals(x.Name + x.Application, foundSite));
                     result.Remove(foundYet);
                     result.Insert(0, foundYet);
                 }
