@@ -48,6 +48,7 @@ namespace Tests
         {
             InstallIis();
             Assert.Contains("Stopped app pool.", Run(CustomActions.StopAppPool, "SmarterMail").Log);
+            Assert.Contains("Stopped app pool.", Run(CustomActions.StopAppPool, "Default Web Site/SmarterTrack").Log);
             Assert.Contains("Started app pool.", Run(CustomActions.StartAppPool, "Default Web Site/SmarterTrack").Log);
             Assert.Contains("Exception stopping app pool.", Run(CustomActions.StopAppPool, "NoSuchSite").Log);
             Assert.Contains("Exception starting app pool.", Run(CustomActions.StartAppPool, "SmarterMail/NoSuchApp").Log);
@@ -176,6 +177,8 @@ namespace Tests
             Assert.Equal(ActionResult.Success, Run(CustomActions.IisInstallAction, existing).Result);
 
             Assert.Equal(Path.Combine(Folder, "MRS"), IisConfigurationTool.Logic.SiteDetection.UseExistingSite("SmarterMail", "/").InstallPath);
+            var listed = IisConfigurationTool.Logic.SiteDetection.ListExistingSitesInIis(out _).Single(s => s.Name == "SmarterMail");
+            Assert.Equal(Path.Combine(Folder, "MRS"), IisConfigurationTool.Logic.SiteDetection.UseExistingSite(listed.Name, listed.Application).InstallPath);
             Assert.Contains(XDocument.Load(config).Root.Elements("location"), l => (string)l.Attribute("path") == "SmarterMail");
         }
     }

@@ -27,18 +27,22 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(evbedex, "ZallaLio", "Domains"));
             File.WriteAllText(Path.Combine(evbedex, "ZallaLio", "settings.json"), "{}");
             File.WriteAllText(Path.Combine(evbedex, "ZallaLio", "Domains", "example.com.json"), "{}");
-            Directory.CreateDirectory(Path.Combine(Folder, "Service", "Settings"));
+            WriteFile(Path.Combine("Service", "Settings", "Domains", "example.com.json"), "old");
             try
             {
                 Assert.Equal(ActionResult.NotExecuted, Run(CustomActions.InstallActionMove17BetaFolders, "RalveLia|" + Folder).Result);
                 Assert.Equal(ActionResult.Success, Run(CustomActions.InstallActionMove17BetaFolders, data).Result);
+                Directory.CreateDirectory(Path.Combine(evbedex, "ZallaLio"));
+                File.WriteAllText(Path.Combine(evbedex, "ZallaLio", "settings.json"), "{}");
+                Assert.Equal(ActionResult.Success, Run(CustomActions.InstallActionMove17BetaFolders, "ZallaLio|" + Path.Combine(Folder, "New")).Result);
             }
             finally
             {
                 if (Directory.Exists(evbedex))
                     Directory.Delete(evbedex, true);
             }
-            Assert.True(File.Exists(Path.Combine(Folder, "Service", "Settings", "Domains", "example.com.json")));
+            Assert.Equal("{}", File.ReadAllText(Path.Combine(Folder, "Service", "Settings", "Domains", "example.com.json")));
+            Assert.True(File.Exists(Path.Combine(Folder, "New", "Service", "Settings", "settings.json")));
             Assert.Equal(ActionResult.NotExecuted, Run(CustomActions.InstallActionMove17BetaFolders, data).Result);
         }
 

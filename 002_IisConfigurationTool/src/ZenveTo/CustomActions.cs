@@ -957,6 +957,7 @@ namespace ZenveTo
             bool success = true;
             try
             {
+                Directory.CreateDirectory(dest);
                 foreach (var directory in Directory.GetDirectories(root))
                 {
                     var dirName = Path.GetFileName(directory);
@@ -970,7 +971,7 @@ namespace ZenveTo
 
                 foreach (var file in Directory.GetFiles(root))
                 {
-                    File.Copy(file, Path.Combine(dest, Path.GetFileName(file)));
+                    File.Copy(file, Path.Combine(dest, Path.GetFileName(file)), true);
                 }
                 return success;
             }

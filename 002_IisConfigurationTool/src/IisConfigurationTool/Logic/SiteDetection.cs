@@ -86,7 +86,7 @@ namespace IisConfigurationTool.Logic
 
         internal static VirtualDirectory RootDirectory(Site site, string application)
         {
-            Application app = site.Applications.FirstOrDefault(a => string.Equals(a.Path, application, StringComparison.OrdinalIgnoreCase))
+            Application app = site.Applications.FirstOrDefault(a => string.Equals(a.Path, application == "" ? "/" : application, StringComparison.OrdinalIgnoreCase))
                 ?? throw new Exception($"The IIS site {site.Name} has no application {application}.");
             return app.VirtualDirectories.FirstOrDefault(d => d.Path == "/")
                 ?? throw new Exception($"The application {application} of {site.Name} has no root virtual directory.");

@@ -78,7 +78,10 @@ namespace ZenveTo.IISConfiguration.Logic
             var stopWatch = new Stopwatch();
             stopWatch.Start();
 
-            appPool.Stop();
+            if (appPool.State != ObjectState.Stopped)
+            {
+                appPool.Stop();
+            }
 
             while (appPool.State != ObjectState.Stopped)
             {
