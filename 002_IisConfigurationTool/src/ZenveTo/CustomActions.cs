@@ -234,7 +234,7 @@ namespace ZenveTo
                 return ActionResult.NotExecuted;
             }
 
-            string buildString = $"Build {buildVersion.Build} ({new DateTime(2000, 1, 1).AddDays(buildVersion.Build).ToShortDateString()})";
+            string buildString = $"Build {buildVersion.Build} ({LicenseDetails.DateBasedBuildNumber.BuildEpoch.AddDays(buildVersion.Build).ToShortDateString()})";
             session["VERSION_STRING"] = buildString;
 
             return ActionResult.Success;
@@ -568,13 +568,13 @@ namespace ZenveTo
             string ipAddress = dataArray[1];
             if (!int.TryParse(dataArray[2], out int port))
             {
-                session["IIS_CREATE_ERROR_TEXT"] = $"Port is incorrectly formatted. ({dataArray[2]})"; ;
+                session["IIS_CREATE_ERROR_TEXT"] = $"Port is incorrectly formatted. ({dataArray[2]})";
                 session["VERIFY_SITE_RESULT"] = "FAILED";
                 return ActionResult.Success;
             }
             if (port < 1 || port > 65535)
             {
-                session["IIS_CREATE_ERROR_TEXT"] = $"Port is out of bounds, use 1-65535. ({port})"; ;
+                session["IIS_CREATE_ERROR_TEXT"] = $"Port is out of bounds, use 1-65535. ({port})";
                 session["VERIFY_SITE_RESULT"] = "FAILED";
                 return ActionResult.Success;
             }
